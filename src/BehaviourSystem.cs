@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members, so attaching it adds no behaviour to a GameObject.
+/// </summary>
+public class BehaviourSystem : MonoBehaviour
+{
+    
+
+   
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds the text that ResearchDetector shows.
+/// </summary>
+public class ResearchTarget : MonoBehaviour
+{
+    public string message;
+}
