@@ -1,0 +1,7 @@
+/// <summary>
+/// Signals that EventsManager sends to its slots.
+/// </summary>
+public enum EventSignal
+{
+    GetKey
+}
