@@ -24,10 +24,7 @@ public class AudioObject : MonoBehaviour
                 if (useGameObjectNameForID)
                 {
                     if (playOnEnable) _id = gameObject.name + gameObject.GetInstanceID();
-   
-                    // This assignment runs after the line above, so the name without the instance
-                    // ID is what is always kept.
-                    _id = gameObject.name;
+                    else _id = gameObject.name;
                 }
 
                 initedID = true;
@@ -83,10 +80,11 @@ public class AudioObject : MonoBehaviour
             if(!freeSoundInited)
             {
                 // The first enable registers this object with the manager exactly once; later
-                // enables only replay it.
-                if(AudioManager.Instance != null && !AudioManager.Instance.sounds.ContainsInstance(this))
+                // enables only replay it. Its pooled clones carry the manager and never register.
+                if(AudioManager.Instance != null && manager == null && !AudioManager.Instance.sounds.ContainsInstance(this))
                 {
                     freeSoundInited = true;
+                    manager = AudioManager.Instance;
                     AudioManager.Instance.sounds.Add(this);
                     AudioManager.PlayAudio(ID, transform.position);
                 }
@@ -158,9 +156,7 @@ public class AudioObject : MonoBehaviour
                 {
                     if(randomSource.clip == source.clip)
                     {
-                        // A match only proves the clip is present; the source chosen is still a
-                        // random entry of randomList.
-                        activeSource = randomList[Random.Range(0, randomList.Count)];
+                        activeSource = randomSource;
                         return activeSource;
                     }
                 }

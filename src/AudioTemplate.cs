@@ -237,9 +237,8 @@ public class AudioTemplate : MonoBehaviour
     {
         if (paused || original == null) return;
 
-        // Collapse sounds add deltaTime here as well as in the fade branch below, so lifeTime
-        // grows twice as fast when both apply.
-        if (original.collapse) lifeTime += deltaTime;
+        // Collapse sounds count lifeTime here unless the fade branch below already counts it.
+        if (original.collapse && fadeTimeSec <= 0) lifeTime += deltaTime;
 
         if (fadeTimeSec > 0)
         {

@@ -1,14 +1,11 @@
 using UnityEngine;
 using Xunit;
 
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
-
-public class EventsTests
+public class EventsTests : World
 {
     [Fact]
     public void Signals()
     {
-        Host.Reset();
         var go = new GameObject("events");
         var events = go.AddComponent<EventsManager>();
         int calls = 0;
