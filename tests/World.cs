@@ -12,7 +12,6 @@ public abstract class World
         Host.Reset();
         PlayerPrefs.FilePath = Path.Combine(Path.GetTempPath(), "game-tests-prefs.json");
         File.Delete(PlayerPrefs.FilePath);
-        PlayerPrefs.FilePath = PlayerPrefs.FilePath;
         PlayerData.Instance = null;
         Player.all.Clear();
         Mirror.all.Clear();

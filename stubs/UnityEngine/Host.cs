@@ -329,7 +329,7 @@ namespace UnityEngine
         {
             foreach (Coroutine routine in coroutines)
             {
-                if (routine.owner == owner || ReferenceEquals(routine.owner, owner))
+                if (ReferenceEquals(routine.owner, owner))
                 {
                     routine.stopped = true;
                 }

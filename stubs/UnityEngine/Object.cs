@@ -347,10 +347,6 @@ namespace UnityEngine
         // Keeps the world position, rotation and scale, as the engine's SetParent does.
         public void SetParent(Transform newParent)
         {
-            if (newParent == null)
-            {
-                newParent = null;
-            }
             if (ReferenceEquals(newParent, parentTransform))
             {
                 return;
