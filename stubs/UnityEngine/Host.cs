@@ -51,13 +51,7 @@ namespace UnityEngine
                     Send(behaviour, "Start");
                 }
             }
-            foreach (MonoBehaviour behaviour in LiveBehaviours())
-            {
-                if (behaviour.started && behaviour.live)
-                {
-                    Send(behaviour, "Update");
-                }
-            }
+            SendToStarted("Update");
             foreach (Coroutine routine in coroutines.ToArray())
             {
                 if (routine.Due())
@@ -65,13 +59,7 @@ namespace UnityEngine
                     Step(routine);
                 }
             }
-            foreach (MonoBehaviour behaviour in LiveBehaviours())
-            {
-                if (behaviour.started && behaviour.live)
-                {
-                    Send(behaviour, "LateUpdate");
-                }
-            }
+            SendToStarted("LateUpdate");
             Physics.TriggerPass();
             AudioSource.Clock(deltaTime);
 
@@ -108,6 +96,17 @@ namespace UnityEngine
             Input.Reset();
             Physics.Reset();
             SceneManager.Reset();
+        }
+
+        private static void SendToStarted(string message)
+        {
+            foreach (MonoBehaviour behaviour in LiveBehaviours())
+            {
+                if (behaviour.started && behaviour.live)
+                {
+                    Send(behaviour, message);
+                }
+            }
         }
 
         private static List<MonoBehaviour> LiveBehaviours()
