@@ -4,8 +4,9 @@ using UnityEngine;
 
 /// <summary>
 /// The start: plays the engine's part. It loads "StartScene", then reads one command a line:
-/// new, continue, w, a, s, d, space, next, close, quit. After each it runs the frames the
-/// command needs and prints the active scene, each living player's cell and keys, the HUD
+/// new, continue, w, a, s, d, space, next, close, restart, menu, quit. New and continue are the
+/// start menu's buttons, restart and menu the level's. After each it runs the frames the command
+/// needs and prints the active scene, each living player's cell and keys, the HUD
 /// counters and the dialog line or note that shows.
 /// </summary>
 public static class Program
@@ -28,7 +29,8 @@ public static class Program
         while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
         {
             string command = line.Trim();
-            if (command == "new" || command == "continue")
+            if ((command == "new" || command == "continue")
+                && UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "StartScene")
             {
                 if (command == "new")
                     GameManager.Instance.NewGame();
@@ -59,9 +61,17 @@ public static class Program
                     UI_BookView.main.Hide();
                 Host.Frame(FrameTime);
             }
+            else if ((command == "restart" || command == "menu") && LevelManager.main != null)
+            {
+                if (command == "restart")
+                    LevelManager.main.Restart();
+                else
+                    LevelManager.main.ToStartMenu();
+                Host.Run(0.5f, FrameTime);
+            }
             else if (command.Length > 0)
             {
-                Console.WriteLine("commands: new, continue, w, a, s, d, space, next, close, quit");
+                Console.WriteLine("commands: new, continue, w, a, s, d, space, next, close, restart, menu, quit");
                 continue;
             }
             Console.WriteLine(Status());
