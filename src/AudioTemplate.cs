@@ -72,6 +72,7 @@ public class AudioTemplate : MonoBehaviour
     {
         audioSource.Stop();
         audioSource.playOnAwake = false;
+        paused = false;
 
         settingVolumeMultiplier = multiplier;
 

@@ -240,9 +240,9 @@ public class AudioTemplate_Loop : AudioTemplate
     public override void UpdateControl(float deltaTime)
     {
         if (paused || original == null) return;
-        // lifeTime follows the playback position of the current source, so it resets on every
-        // loop.
-        lifeTime = audioSource.time;
+        // lifeTime follows the playback position of the source further along (during a crossfade
+        // the old one, until it stops), so it resets on every loop.
+        lifeTime = audioSource2.isPlaying ? Mathf.Max(audioSource.time, audioSource2.time) : audioSource.time;
 
         float mixTimeSec = 0.2f;
 

@@ -36,11 +36,7 @@ public class PlayAudio3D : MonoBehaviour
         {
             template.SetupMaxDistance(useSpecialRadius, radius);
             template.SetupVolumeRollof(useSpecialRollof, rollofMode);
-            // playOnAwake is set from playOnEnable, and the source is toggled off and on; with
-            // playOnAwake true, that re-enable starts playback again.
             template.audioSource.playOnAwake = playOnEnable;
-            template.audioSource.enabled = false;
-            template.audioSource.enabled = true;
         }
     }
     private void OnDrawGizmos()

@@ -80,6 +80,7 @@ public class Player : MonoBehaviour
         transform.position = startPos;
         HasCrown = false;
         ragdoll.DeactivateRagdoll();
+        death = false;
         this.gameObject.SetActive(true);
     }
 

@@ -64,7 +64,7 @@ public class RagdollController : MonoBehaviour
         if( addForce && headRB != null )
         {
             headRB.AddForce((transform.forward + Vector3.down).normalized * headRB.mass * 50);
-            headRB.AddRelativeForce(headRB.transform.right.normalized * headRB.mass * 50);
+            headRB.AddForce(headRB.transform.right.normalized * headRB.mass * 50);
         }
     }
 

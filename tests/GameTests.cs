@@ -278,6 +278,9 @@ public class GameTests : Level
         Assert.True(copy.IsDeath);
         Assert.False(copy.gameObject.activeSelf);
         Assert.Equal(0, loads);
+        copy.Restart();
+        Step(KeyCode.W);
+        AssertAt(Cell(2.5f, 0.5f), copy.transform.position);
     }
 
     [Fact]

@@ -201,13 +201,15 @@ public class PartsTests : World
         Assert.Equal(new Collider[] { headBox, armBox }, ragdoll.bonesColliders);
         Assert.Equal((9, 9, 0.5f, 0f), (head.gameObject.layer, arm.gameObject.layer, arm.linearDamping, main.linearDamping));
         ragdoll.headRB = head;
+        ragdoll.transform.rotation = Quaternion.Euler(0, 90, 0);
         ragdoll.DeactivateRagdoll();
         Assert.True(ragdoll.animator.enabled && mainBox.enabled && head.isKinematic && arm.isKinematic);
         Assert.False(headBox.enabled || armBox.enabled);
         ragdoll.ActivateRagdoll(true);
         Assert.False(ragdoll.animator.enabled || mainBox.enabled || head.isKinematic || arm.isKinematic);
         Assert.True(main.isKinematic && headBox.enabled && armBox.enabled);
-        Assert.True(head.addedForce == new Vector3(0, -1, 1).normalized * 50 && head.addedRelativeForce == Vector3.right * 50);
+        // Facing +x: forward and down, then sideways along the head's right, which is -z.
+        Assert.True(head.addedForce == (new Vector3(1, -1, 0).normalized + Vector3.back) * 50, head.addedForce.ToString());
         ragdoll.DeactivateRagdoll();
         Assert.True(ragdoll.animator.enabled && mainBox.enabled && head.isKinematic && !armBox.enabled);
     }
@@ -225,7 +227,7 @@ public class PartsTests : World
         ragdoll.bonesColliders = new Collider[0];
         ragdoll.ActivateRagdoll();
         Assert.True(ragdoll.mainCollider.enabled && !ragdoll.mainRB.isKinematic && !ragdoll.animator.enabled);
-        Assert.True(ragdoll.headRB.addedForce == Vector3.zero && ragdoll.headRB.addedRelativeForce == Vector3.zero);
+        Assert.True(ragdoll.headRB.addedForce == Vector3.zero);
     }
 
     [Fact]

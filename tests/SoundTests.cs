@@ -68,13 +68,13 @@ public class SoundTests : World
         return s;
     }
 
-    static PlayAudio3D Emitter(string id, bool special)
+    static PlayAudio3D Emitter(string id, bool special, bool playOnEnable = true)
     {
         var go = new GameObject("emitter");
         go.SetActive(false);
         go.transform.position = new Vector3(4, 0, 0);
         var e = go.AddComponent<PlayAudio3D>();
-        e.playOnEnable = true;
+        e.playOnEnable = playOnEnable;
         e.id = id;
         e.type = AudioType.World;
         e.center = go.transform;
@@ -132,6 +132,8 @@ public class SoundTests : World
         Assert.False(wind.IsPlaying);
         Assert.Null(wind.original);
         Assert.Same(first, rain.audioSource2);
+        // The old source fades out over the second half of the window.
+        Assert.InRange(first.volume, 0.6f, 0.8f);
         Run(1);
         Assert.False(first.isPlaying || first.enabled);
         Assert.True(rain.audioSource.isPlaying);
@@ -231,6 +233,11 @@ public class SoundTests : World
         Host.Frame(0.02f);
         Assert.True(a.audioSource.isPlaying);
         Assert.Equal(2, m.audioSet[0].pool.Count);
+        // A paused template is free, and the next sound it carries plays.
+        a.Pause();
+        Run(0.4f);
+        Assert.Same(a, m.PlayAudio("knock", AudioType.World));
+        Assert.True(a.audioSource.isPlaying);
     }
 
     [Fact]
@@ -319,7 +326,8 @@ public class SoundTests : World
         var m = Manager2(Set(AudioType.World, prefab, Data("fire", 1)));
         Emitter("fire", true);
         Run(1.1f);
-        Emitter("fire", false);
+        // Played by hand, as from an event, with playOnEnable off.
+        Emitter("fire", false, false).PlayAudio();
         var t = Assert.Single(m.audioSet[0].pool);
         Assert.True(t.audioSource.isPlaying);
         Assert.Equal(42f, t.audioSource.maxDistance);

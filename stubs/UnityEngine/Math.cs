@@ -260,6 +260,7 @@ namespace UnityEngine
     public static class Mathf
     {
         public static float Abs(float f) => MathF.Abs(f);
+        public static float Max(float a, float b) => MathF.Max(a, b);
         public static float Sign(float f) => f >= 0 ? 1f : -1f;
 
         public static float Clamp(float value, float min, float max)

@@ -60,16 +60,10 @@ namespace UnityEngine
 
         // The stand-in's record of the forces that were added; nothing moves.
         public Vector3 addedForce { get; private set; }
-        public Vector3 addedRelativeForce { get; private set; }
 
         public void AddForce(Vector3 force)
         {
             addedForce += force;
-        }
-
-        public void AddRelativeForce(Vector3 force)
-        {
-            addedRelativeForce += force;
         }
     }
 
