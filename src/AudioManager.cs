@@ -269,10 +269,14 @@ public class AudioManager : MonoBehaviour
     /// <param name="action"> Action you want to call after delay </param>
     public Coroutine StartTimer(float time, UnityAction action)
     {
-        // Zero or negative delays do nothing at all, so the action never runs; it is not run
-        // immediately.
-        if (time <= 0 || action == null)
+        // Zero or negative delays run the action at once, with no coroutine.
+        if (action == null)
             return null;
+        if (time <= 0)
+        {
+            action();
+            return null;
+        }
 
         return StartCoroutine(Timer_Coroutine(time, action));
     }

@@ -129,9 +129,8 @@ public class AudioTemplate_Loop : AudioTemplate
         if (original == null) return;
         settingVolumeMultiplier = multiplier;
 
-        // The flexible multiplier is not applied here; the next UpdateControl reapplies it only
-        // during a crossfade or a fade.
-        audioSource.volume = original.volume * settingVolumeMultiplier;
+        // The next UpdateControl reapplies the crossfade and fade volumes.
+        audioSource.volume = original.volume * settingVolumeMultiplier * flexibleVolumeMultiplier;
         audioSource2.volume = audioSource.volume;
 
     }

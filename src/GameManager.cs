@@ -19,12 +19,14 @@ public class GameManager : MonoBehaviour
     public int MaxCollectedNotes = 10;
 
     private AsyncOperation loadingOperation;
+    private Coroutine loadingTimer;
     private PlayerData playerData;
 
     private void Awake()
     {
-        // The last instance to wake replaces the static one. Any earlier instance survives through
-        // DontDestroyOnLoad but is no longer reachable from Instance.
+        // The last instance to wake replaces the static one, and the earlier one is destroyed.
+        if (instance != null)
+            Destroy(instance.gameObject);
         instance = this;
         playerData = new PlayerData();
         playerData = playerData.LoadData("player_data", null);
@@ -34,6 +36,11 @@ public class GameManager : MonoBehaviour
     {
         SceneManager.sceneLoaded += OnSceneLoaded;
         SceneManager.sceneUnloaded += OnSceneUnloaded;
+    }
+    private void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+        SceneManager.sceneUnloaded -= OnSceneUnloaded;
     }
     public void NewGame()
     {
@@ -66,6 +73,8 @@ public class GameManager : MonoBehaviour
     } 
     public void FinishLevel()
     {
+        // A level that is already loading the next scene is not finished twice.
+        if (loadingTimer != null) return;
         // Scene order after the regular levels: conflict, then room_3, then a final scene chosen
         // by the same collection rule.
         if(SceneManager.GetActiveScene().name == conflict_true || SceneManager.GetActiveScene().name == conflict_false)
@@ -97,10 +106,10 @@ public class GameManager : MonoBehaviour
     }
     public void LoadScene(string sceneName)
     {
-        // Further requests are ignored until sceneLoaded clears the operation, so double triggers
-        // cannot start two loads.
-        if (loadingOperation != null) return;
-        this.StartTimer(0.1f, () =>
+        // Further requests are ignored from the first one until sceneLoaded clears them, so double
+        // triggers cannot start two loads.
+        if (loadingOperation != null || loadingTimer != null) return;
+        loadingTimer = this.StartTimer(0.1f, () =>
         {
             loadingOperation = SceneManager.LoadSceneAsync(sceneName);
         });
@@ -108,6 +117,7 @@ public class GameManager : MonoBehaviour
     private void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
         loadingOperation = null;
+        loadingTimer = null;
     }
     private void OnSceneUnloaded(Scene scene)
     {

@@ -344,7 +344,8 @@ public class Player : MonoBehaviour
 
     void CheckCollapse()
     {
-        for (int i = 0; i < all.Count; i++)
+        // Walks the list backwards because a merged copy leaves it when deactivated.
+        for (int i = all.Count - 1; i >= 0; i--)
         {
             // Only the original merges. It absorbs any living copy standing within 0.07 units,
             // which in practice means the same cell.

@@ -35,13 +35,20 @@ public class PlayerData
         string loaded_data = PlayerPrefs.GetString(_key);
         if (loaded_data != null && loaded_data.Length > 0)
         {
-            PlayerData new_data = JsonUtility.FromJson<PlayerData>(loaded_data);
+            PlayerData new_data = null;
+            try
+            {
+                new_data = JsonUtility.FromJson<PlayerData>(loaded_data);
+            }
+            catch (System.ArgumentException)
+            {
+            }
 
             //create new data if json parsing is fail
             if(new_data == null)
             {
-                // These lines are reached when parsing yields null; the current object, with its
-                // defaults, is saved under the key instead.
+                // These lines are reached when parsing fails or yields null; the current object,
+                // with its defaults, is saved under the key instead.
                 key = _key;
                 Init(initData);
                 SaveData();

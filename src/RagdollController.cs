@@ -73,10 +73,10 @@ public class RagdollController : MonoBehaviour
     {
         var rbs = animator != null ? animator.gameObject.GetComponentsInChildren<Rigidbody>() : this.gameObject.GetComponentsInChildren<Rigidbody>();
         int index = 0;
-        // Arrays are sized for every Rigidbody except this object's own, so exactly one found body
-        // must sit on this GameObject. Otherwise index runs past the end.
-        bonesRB = new Rigidbody[rbs.Length - 1];
-        bonesColliders = new Collider[rbs.Length - 1];
+        // Arrays are sized for every Rigidbody except those on this object itself.
+        int bonesCount = System.Array.FindAll(rbs, rb => rb.gameObject != this.gameObject).Length;
+        bonesRB = new Rigidbody[bonesCount];
+        bonesColliders = new Collider[bonesCount];
 
         for (int i = 0; i < rbs.Length; i++)
         {

@@ -147,6 +147,11 @@ public class GameTests : Level
         Run(0.5f);
         Assert.Equal("Level_2", Scene);
         Assert.Contains("\"levelNum\":1,\"collectedParts\":1,\"collectedNotes\":1", PlayerPrefs.GetString("player_data"));
+        // A double trigger finishes the level once.
+        GameManager.Instance.FinishLevel();
+        GameManager.Instance.FinishLevel();
+        Run(0.2f);
+        Assert.Equal(("conflict_false", 2), (Scene, PlayerData.Instance.levelNum));
     }
 
     [Theory]

@@ -212,6 +212,10 @@ public class PartsTests : World
         Assert.True(head.addedForce == (new Vector3(1, -1, 0).normalized + Vector3.back) * 50, head.addedForce.ToString());
         ragdoll.DeactivateRagdoll();
         Assert.True(ragdoll.animator.enabled && mainBox.enabled && head.isKinematic && !armBox.enabled);
+        // With the animator on a child, every body found is a bone.
+        ragdoll.animator = head.gameObject.AddComponent<Animator>();
+        ragdoll.AutoSetup();
+        Assert.Equal(new[] { head, arm }, ragdoll.bonesRB);
     }
 
     [Fact]

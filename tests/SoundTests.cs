@@ -190,6 +190,8 @@ public class SoundTests : World
         Assert.False(first.IsPlaying());
         Assert.True(m.audioPool[2].IsPlaying());
         Assert.Equal(0.4f, m.audioPool[2].GetActiveAudioSource().volume, 4);
+        AudioManager.PlayAudio("hit", 0f);
+        Assert.True(hit.IsPlaying());
     }
 
     [Fact]

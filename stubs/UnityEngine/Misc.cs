@@ -113,16 +113,16 @@ namespace UnityEngine
             return JsonSerializer.Serialize(obj, obj.GetType(), options);
         }
 
-        // Unreadable JSON gives null.
+        // Unreadable JSON throws ArgumentException, as the engine does.
         public static T FromJson<T>(string json)
         {
             try
             {
                 return JsonSerializer.Deserialize<T>(json, options);
             }
-            catch (JsonException)
+            catch (JsonException e)
             {
-                return default(T);
+                throw new ArgumentException("JSON parse error: " + e.Message, e);
             }
         }
     }
