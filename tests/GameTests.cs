@@ -147,11 +147,12 @@ public class GameTests : Level
         Run(0.5f);
         Assert.Equal("Level_2", Scene);
         Assert.Contains("\"levelNum\":1,\"collectedParts\":1,\"collectedNotes\":1", PlayerPrefs.GetString("player_data"));
-        // A double trigger finishes the level once.
+        // A double trigger at a door finishes the level once and loads once.
+        LevelManager.main.finish = true;
         GameManager.Instance.FinishLevel();
         GameManager.Instance.FinishLevel();
-        Run(0.2f);
-        Assert.Equal(("conflict_false", 2), (Scene, PlayerData.Instance.levelNum));
+        Run(0.5f);
+        Assert.Equal(("conflict_false", 2, 2), (Scene, PlayerData.Instance.levelNum, loads));
     }
 
     [Theory]
@@ -163,9 +164,12 @@ public class GameTests : Level
         GameManager.Instance.ContinueGame();
         Run(0.2f);
         Assert.Equal(conflict, Scene);
+        // As a door does, the level is marked finishing first.
+        LevelManager.main.finish = true;
         GameManager.Instance.FinishLevel();
         Run(0.2f);
         Assert.Equal("room_3", Scene);
+        LevelManager.main.finish = true;
         GameManager.Instance.FinishLevel();
         Run(0.2f);
         Assert.Equal(final, Scene);
