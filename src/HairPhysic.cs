@@ -100,7 +100,7 @@ public class HairPhysic : MonoBehaviour
                     Vector3.Lerp(part.clone.up, Vector3.Lerp(part.lastPosition - part.transform.position - rootDeltaPos, part.lastUp - rootDeltaPos, elasticity), elasticity2))
                     * part.transform.rotation;
                 part.transform.rotation = Quaternion.Lerp(part.lastRotation, tempRot,
-                    Time.deltaTime * curl.randomMultiplier * antidrag * (1 + (float)(curl.chain.Count - j) / (float)curl.chain.Count));
+                    Time.deltaTime * curl.randomMultiplier * antidrag * (1 + (float)(curl.chain.Count - j) / curl.chain.Count));
                 // Clears the local Y twist after every step, so bones never spin around their own
                 // axis.
                 part.transform.localEulerAngles = part.transform.localEulerAngles.ToY(0);

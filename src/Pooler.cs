@@ -303,7 +303,7 @@ public class Pooler : MonoBehaviour
             {
                 return null;
             }
-			GameObject addedObject = GameObject.Instantiate(prefab) as GameObject;
+			GameObject addedObject = GameObject.Instantiate(prefab);
 
 			addedObject.SetActive(false);
 
@@ -326,7 +326,7 @@ public class Pooler : MonoBehaviour
 			{
 				return null;
 			}
-			GameObject addedObject = GameObject.Instantiate(prefab) as GameObject;
+			GameObject addedObject = GameObject.Instantiate(prefab);
 
 			addedObject.transform.SetParent(poolContainer.transform);
 			addedObject.transform.localScale = prefab.transform.localScale;
