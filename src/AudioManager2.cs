@@ -69,14 +69,14 @@ public class AudioManager2 : MonoBehaviour
 
         // Checks every 5 seconds whether any music is playing. The timer starts at 5, so the first
         // check comes after roughly one frame.
-        if(musicChangeControTimer > 5f)
+        if(musicChangeControlTimer > 5f)
         {
-            musicChangeControTimer = 0f;
+            musicChangeControlTimer = 0f;
             BackgroundMusicControl();
         }
         else
         {
-            musicChangeControTimer += Time.deltaTime;
+            musicChangeControlTimer += Time.deltaTime;
         }
     }
     #endregion
@@ -316,7 +316,7 @@ public class AudioManager2 : MonoBehaviour
     /// <summary>
     /// Starting at 5 makes the first background music check come early.
     /// </summary>
-    private float musicChangeControTimer = 5f;
+    private float musicChangeControlTimer = 5f;
     private List<AudioData> lastMusic = new List<AudioData>();
     #endregion
 }

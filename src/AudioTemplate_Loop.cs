@@ -243,11 +243,11 @@ public class AudioTemplate_Loop : AudioTemplate
         // the old one, until it stops), so it resets on every loop.
         lifeTime = audioSource2.isPlaying ? Mathf.Max(audioSource.time, audioSource2.time) : audioSource.time;
 
-        float mixTimeSec = 0.2f;
+        float mixFraction = 0.2f;
 
         // The crossfade window is the last 20% of the clip. Example: for a 10 s clip, timeSec is 2
         // s: fade in from 8 s to 9 s, swap, then fade out the old source from 9 s to 10 s.
-        float timeSec = original.clip.length * mixTimeSec;
+        float timeSec = original.clip.length * mixFraction;
 
         float temp_fade_multiplier = 1;
 
@@ -270,12 +270,12 @@ public class AudioTemplate_Loop : AudioTemplate
 
         if (lifeTime >= original.clip.length - timeSec)
         {
-            float mixTimeSecDel2 = timeSec * 0.5f;
+            float halfTimeSec = timeSec * 0.5f;
             mixTimer += deltaTime;
 
             // First half of the window: the second source starts almost silent and ramps up over
-            // mixTimeSecDel2.
-            if (lifeTime < original.clip.length - mixTimeSecDel2)
+            // halfTimeSec.
+            if (lifeTime < original.clip.length - halfTimeSec)
             {
                 if (!startMix)
                 {
@@ -288,7 +288,7 @@ public class AudioTemplate_Loop : AudioTemplate
                 }
                 else
                 {
-                    audioSource2.volume = original.volume * settingVolumeMultiplier * (mixTimer / mixTimeSecDel2) * flexibleVolumeMultiplier;
+                    audioSource2.volume = original.volume * settingVolumeMultiplier * (mixTimer / halfTimeSec) * flexibleVolumeMultiplier;
                     if (stopOnFade) audioSource2.volume *= temp_fade_multiplier;
                 }
             }
@@ -305,7 +305,7 @@ public class AudioTemplate_Loop : AudioTemplate
                     audioSource.volume = original.volume * settingVolumeMultiplier * flexibleVolumeMultiplier * temp_fade_multiplier;
                 }
 
-                audioSource2.volume = original.volume * settingVolumeMultiplier * (1.0f - (mixTimer - mixTimeSecDel2) / mixTimeSecDel2) * flexibleVolumeMultiplier;
+                audioSource2.volume = original.volume * settingVolumeMultiplier * (1.0f - (mixTimer - halfTimeSec) / halfTimeSec) * flexibleVolumeMultiplier;
                 if (stopOnFade) audioSource2.volume *= temp_fade_multiplier;
             }
         }
