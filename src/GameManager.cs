@@ -106,9 +106,9 @@ public class GameManager : MonoBehaviour
     }
     public void LoadScene(string sceneName)
     {
-        // Further requests are ignored from the first one until sceneLoaded clears them, so double
-        // triggers cannot start two loads.
-        if (loadingOperation != null || loadingTimer != null) return;
+        // Further requests are ignored from the first one until sceneLoaded clears the timer, so
+        // double triggers cannot start two loads.
+        if (loadingTimer != null) return;
         loadingTimer = this.StartTimer(0.1f, () =>
         {
             loadingOperation = SceneManager.LoadSceneAsync(sceneName);
