@@ -79,10 +79,7 @@ public abstract class Level : World
 
     protected static GameObject SeenPrefab()
     {
-        var holder = new GameObject("prefabs");
-        holder.SetActive(false);
-        var prefab = new GameObject("effect");
-        prefab.transform.SetParent(holder.transform);
+        var prefab = Prefab("effect");
         prefab.AddComponent<Seen>();
         Seen.last = null;
         return prefab;

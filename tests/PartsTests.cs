@@ -8,15 +8,6 @@ public class PartsTests : World
 {
     private int calls;
 
-    private static GameObject Prefab(string name)
-    {
-        var holder = new GameObject("prefabs");
-        holder.SetActive(false);
-        var prefab = new GameObject(name);
-        prefab.transform.SetParent(holder.transform);
-        return prefab;
-    }
-
     [Fact]
     public void SaveData()
     {

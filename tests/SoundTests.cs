@@ -6,13 +6,9 @@ using Xunit;
 
 public class SoundTests : World
 {
-    // An AudioTemplate prefab: built under an inactive holder, so it gets no messages.
     static T Prefab<T>() where T : AudioTemplate
     {
-        var holder = new GameObject("prefabs");
-        holder.SetActive(false);
-        var go = new GameObject("template");
-        go.transform.SetParent(holder.transform);
+        var go = Prefab("template");
         var t = go.AddComponent<T>();
         t.audioSource = go.AddComponent<AudioSource>();
         if (t is AudioTemplate_Loop loop)

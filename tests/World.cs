@@ -22,6 +22,16 @@ public abstract class World
         return new GameObject(name).AddComponent<T>();
     }
 
+    // A prefab: built under an inactive holder, so it gets no messages.
+    protected static GameObject Prefab(string name)
+    {
+        var holder = new GameObject("prefabs");
+        holder.SetActive(false);
+        var prefab = new GameObject(name);
+        prefab.transform.SetParent(holder.transform);
+        return prefab;
+    }
+
     protected static AudioClip Clip(string name, float seconds)
     {
         return AudioClip.Create(name, (int)(seconds * 1000), 1, 1000, false);
